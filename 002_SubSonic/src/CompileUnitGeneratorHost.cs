@@ -1,0 +1,158 @@
+using System;
+using System.CodeDom;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Security.Policy;
+using SubSonic.Utilities;
+using System.IO;
+using System.Runtime.Remoting.Lifetime;
+
+namespace SubSonic
+{
+    /// <summary>
+    /// Each public call builds a fresh generator in a new application domain whose configuration
+    /// file is the project's, so project settings and providers load apart from the host process.
+    /// </summary>
+    public class CompileUnitGeneratorHost : ICompileUnitGenerator
+    {
+        private static Type _generatorType = typeof(CompileUnitGenerator);
+
+        /// <summary>
+        /// Runs inside the created domain; deriving from MarshalByRefObject means callers hold a
+        /// proxy and every call crosses the domain boundary.
+        /// </summary>
+        private class CompileUnitGenerator : MarshalByRefObject, ICompileUnitGenerator
+        {
+            public CompileUnitGenerator(string[] configFiles)
+            {
+                // Overrides must be set before LoadProviders so providers read the project's
+                // configuration rather than this domain's default file.
+                ConfigurationProvider.CurrentInstance.ConfigFileOverrides = configFiles;
+                DataService.LoadProviders();
+
+                if (!string.IsNullOrEmpty(SubSonicConfig.TemplateDirectory))
+                {
+                    // Only "." and paths starting with ".\" are resolved against the directory of
+                    // the first config file; e.g. ".\Templates" with "C:\Proj\Web.config" becomes
+                    // "C:\Proj\Templates".
+                    if (SubSonicConfig.TemplateDirectory == "." || SubSonicConfig.TemplateDirectory.StartsWith(".\\"))
+                    {
+                        // Relative template directory...make it the directory of the first config file
+
+                        string baseDir = Path.GetDirectoryName(ConfigurationProvider.CurrentInstance.ConfigFileOverrides[0]);
+                        if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                            baseDir = baseDir + Path.DirectorySeparatorChar;
+
+                        if (SubSonicConfig.TemplateDirectory == ".")
+                            SubSonicConfig.TemplateDirectory = baseDir;
+                        else
+                            SubSonicConfig.TemplateDirectory = baseDir + SubSonicConfig.TemplateDirectory.Substring(2);
+                    }
+                }
+            }
+
+            public CodeCompileUnit GenerateSingleUnit(LanguageType languageType, string inputFile)
+            {
+                BuildProvider provider = new BuildProvider();
+                string code = Utility.GetFileText(inputFile);
+                return provider.BuildSingleUnit(languageType, code);
+            }
+
+            public IDictionary<string, CodeCompileUnit> GenerateMultipleUnits(LanguageType languageType, string path, string[] tables, string[] views, bool? useSPs)
+            {
+                BuildProvider provider = new BuildProvider();
+                return provider.BuildMultipleUnits(languageType, tables, views, useSPs);
+            }
+
+            public IDictionary<string, CodeCompileUnit> GenerateMultipleUnits(LanguageType languageType, string inputFile)
+            {
+                string code = Utility.GetFileText(inputFile);
+                // One table entry per CRLF-separated line; blank lines are dropped, and a file
+                // using bare LF line endings yields a single entry.
+                string[] tableInfos = code.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                // Passing "*" for views means every view is generated alongside the listed tables,
+                // and a null useSPs leaves that choice to the provider.
+                return GenerateMultipleUnits(languageType, Path.GetDirectoryName(inputFile), tableInfos, new string[] { "*" }, null);
+            }
+
+            public string[] GetTables(string path)
+            {
+                return DataService.GetTables();
+            }
+
+            public string[] GetViews(string path)
+            {
+                return DataService.GetViews();
+            }
+        }
+
+        public CodeCompileUnit GenerateSingleUnit(LanguageType languageType, string inputFile)
+        {
+            ICompileUnitGenerator generator = CreateGenerator(inputFile);
+            return generator.GenerateSingleUnit(languageType, inputFile);
+        }
+
+        public IDictionary<string, CodeCompileUnit> GenerateMultipleUnits(LanguageType languageType, string inputFile)
+        {
+            ICompileUnitGenerator generator = CreateGenerator(inputFile);
+            return generator.GenerateMultipleUnits(languageType, inputFile);
+        }
+
+        public IDictionary<string, CodeCompileUnit> GenerateMultipleUnits(LanguageType languageType, string path, string[] tables, string[] views, bool? useSPs)
+        {
+            ICompileUnitGenerator generator = CreateGenerator(path);
+            return generator.GenerateMultipleUnits(languageType, path, tables, views, useSPs);
+        }
+
+        public string[] GetTables(string path)
+        {
+            ICompileUnitGenerator generator = CreateGenerator(path);
+            return generator.GetTables(path);
+        }
+
+        public string[] GetViews(string path)
+        {
+            ICompileUnitGenerator generator = CreateGenerator(path);
+            return generator.GetViews(path);
+        }
+
+        /// <summary>
+        /// NoInlining keeps this method a real frame, so the assembly-sensitive call into
+        /// ConfigurationProvider sees this assembly as its caller.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected ICompileUnitGenerator CreateGenerator(string path)
+        {
+            AppDomain domain = null;
+            AppDomainSetup ads = new AppDomainSetup();
+            // Throws if no config file is found, and the first file found becomes the domain's
+            // configuration file.
+            string[] configFiles = ConfigurationProvider.FindProjectConfigFiles(path);
+
+            // Point domain to a directory containing subsonic assemblies dependended on
+            ads.ApplicationBase = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            // Point domain to a project config file
+            ads.ConfigurationFile = configFiles[0];
+
+            // A new GUID name keeps each domain distinct; the domain is never unloaded here.
+            domain = AppDomain.CreateDomain(Guid.NewGuid().ToString(), null, ads);
+
+            Type hostType = _generatorType;
+            // The generator is created by its public constructor inside the new domain, with the
+            // config file list as its only argument.
+            ICompileUnitGenerator generator = domain.CreateInstanceAndUnwrap(
+                hostType.Assembly.FullName,
+                hostType.FullName,
+                false,
+                BindingFlags.Instance | BindingFlags.Public | BindingFlags.CreateInstance,
+                null,
+                new object[] { configFiles },
+                null,
+                null,
+                null) as ICompileUnitGenerator;
+
+            return generator;
+        }
+    }
+}
