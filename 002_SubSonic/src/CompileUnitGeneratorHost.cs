@@ -68,9 +68,8 @@ namespace SubSonic
             public IDictionary<string, CodeCompileUnit> GenerateMultipleUnits(LanguageType languageType, string inputFile)
             {
                 string code = Utility.GetFileText(inputFile);
-                // One table entry per CRLF-separated line; blank lines are dropped, and a file
-                // using bare LF line endings yields a single entry.
-                string[] tableInfos = code.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                // One table entry per line, CRLF or LF separated; blank lines are dropped.
+                string[] tableInfos = code.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                 // Passing "*" for views means every view is generated alongside the listed tables,
                 // and a null useSPs leaves that choice to the provider.
                 return GenerateMultipleUnits(languageType, Path.GetDirectoryName(inputFile), tableInfos, new string[] { "*" }, null);
