@@ -12,7 +12,8 @@ namespace Tests
     public class ConfigurationTests
     {
         /// <summary>
-        /// Job 1: override files are read in order and the first that declares an element wins.
+        /// Job 1: override files must name files; they are read in order and the first that
+        /// declares an element wins.
         /// </summary>
         [Fact]
         public void OverridesAreReadInOrderAndTheFirstThatDeclaresWins()
@@ -23,6 +24,8 @@ namespace Tests
             File.WriteAllText(first, "<configuration><appSettings><add key=\"k\" value=\"first\" /></appSettings></configuration>");
             File.WriteAllText(second, "<configuration><connectionStrings><add name=\"X\" connectionString=\"second\" /></connectionStrings><appSettings><add key=\"k\" value=\"second\" /></appSettings></configuration>");
 
+            Assert.Throws<ArgumentException>(() => ConfigurationProvider.CurrentInstance.ConfigFileOverrides = new string[0]);
+            Assert.Throws<ArgumentOutOfRangeException>(() => ConfigurationProvider.CurrentInstance.ConfigFileOverrides = new string[] { folder + Path.DirectorySeparatorChar });
             ConfigurationProvider.CurrentInstance.ConfigFileOverrides = new string[] { first, Path.Combine(folder, "missing.config"), second };
             try
             {
