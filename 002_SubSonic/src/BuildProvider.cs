@@ -33,6 +33,8 @@ namespace SubSonic
             { DbType.Time, typeof(TimeSpan) }, { DbType.Binary, typeof(byte[]) }, { DbType.String, typeof(string) }
         };
 
+        private Dictionary<string, string> _templates = new Dictionary<string, string>();
+
         /// <summary>
         /// Builds one unit per table and per view, keyed by its name, and the StoredProcedures unit.
         /// </summary>
@@ -110,23 +112,27 @@ namespace SubSonic
         }
 
         /// <summary>
-        /// Reads a template, from the template directory when it holds a file of that name, else
-        /// the built-in one, and replaces each placeholder of the pairs in order by its value.
+        /// Reads a template once, from the template directory when it holds a file of that name,
+        /// else the built-in one, and replaces each placeholder of the pairs in order by its value.
         /// </summary>
-        private static string FillTemplate(LanguageType languageType, string template, params string[] placeholderValues)
+        private string FillTemplate(LanguageType languageType, string template, params string[] placeholderValues)
         {
             string fileName = String.Format("{0}_{1}.txt", languageType, template);
             string text;
-            if (!String.IsNullOrEmpty(SubSonicConfig.TemplateDirectory) && File.Exists(Path.Combine(SubSonicConfig.TemplateDirectory, fileName)))
+            if (!_templates.TryGetValue(fileName, out text))
             {
-                text = Utility.GetFileText(Path.Combine(SubSonicConfig.TemplateDirectory, fileName));
-            }
-            else
-            {
-                using (StreamReader reader = new StreamReader(typeof(BuildProvider).Assembly.GetManifestResourceStream(fileName)))
+                if (!String.IsNullOrEmpty(SubSonicConfig.TemplateDirectory) && File.Exists(Path.Combine(SubSonicConfig.TemplateDirectory, fileName)))
                 {
-                    text = reader.ReadToEnd();
+                    text = Utility.GetFileText(Path.Combine(SubSonicConfig.TemplateDirectory, fileName));
                 }
+                else
+                {
+                    using (StreamReader reader = new StreamReader(typeof(BuildProvider).Assembly.GetManifestResourceStream(fileName)))
+                    {
+                        text = reader.ReadToEnd();
+                    }
+                }
+                _templates[fileName] = text;
             }
 
             for (int i = 0; i < placeholderValues.Length; i += 2)
