@@ -11,9 +11,10 @@ namespace Tests
     internal static class Db
     {
         /// <summary>
-        /// Runs one SQL statement with its values as the parameters @p0, @p1, ...
+        /// Runs one SQL statement with its values as the parameters @p0, @p1, ... and returns the
+        /// first value it selects.
         /// </summary>
-        internal static void Execute(string sql, params object[] values)
+        internal static object Execute(string sql, params object[] values)
         {
             using (MySqlConnection connection = new MySqlConnection(ConfigurationManager.ConnectionStrings["Backend"].ConnectionString))
             {
@@ -24,7 +25,7 @@ namespace Tests
                     {
                         cmd.Parameters.AddWithValue(String.Format("@p{0}", i), values[i]);
                     }
-                    cmd.ExecuteNonQuery();
+                    return cmd.ExecuteScalar();
                 }
             }
         }

@@ -19,17 +19,22 @@ namespace Tests
         private CompileUnitGeneratorHost _host = new CompileUnitGeneratorHost();
 
         /// <summary>
-        /// Job 5: tables and views come from the database named in the project's configuration.
+        /// Job 5: tables and views come from the database named in the project's configuration,
+        /// and no call leaves its domain or connections behind.
         /// </summary>
         [Fact]
         public void GetTablesAndGetViewsListTheProjectDatabase()
         {
             Db.Execute("CREATE OR REPLACE VIEW V_Branch AS SELECT b.Id, b.DeptCode FROM Branch b");
             string input = NewProject("");
+            string connections = "SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE USER = @p0";
+            object before = Db.Execute(connections, "backend");
 
             Assert.Contains("Branch", _host.GetTables(input));
             Assert.DoesNotContain("V_Branch", _host.GetTables(input));
             Assert.Contains("V_Branch", _host.GetViews(input));
+            // Each call's domain is unloaded, and its pooled connections close with it.
+            Assert.Equal(before, Db.Execute(connections, "backend"));
         }
 
         /// <summary>

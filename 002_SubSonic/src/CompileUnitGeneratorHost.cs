@@ -88,32 +88,72 @@ namespace SubSonic
 
         public CodeCompileUnit GenerateSingleUnit(LanguageType languageType, string inputFile)
         {
-            ICompileUnitGenerator generator = CreateGenerator(inputFile);
-            return generator.GenerateSingleUnit(languageType, inputFile);
+            AppDomain domain;
+            ICompileUnitGenerator generator = CreateGenerator(inputFile, out domain);
+            try
+            {
+                return generator.GenerateSingleUnit(languageType, inputFile);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         public IDictionary<string, CodeCompileUnit> GenerateMultipleUnits(LanguageType languageType, string inputFile)
         {
-            ICompileUnitGenerator generator = CreateGenerator(inputFile);
-            return generator.GenerateMultipleUnits(languageType, inputFile);
+            AppDomain domain;
+            ICompileUnitGenerator generator = CreateGenerator(inputFile, out domain);
+            try
+            {
+                return generator.GenerateMultipleUnits(languageType, inputFile);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         public IDictionary<string, CodeCompileUnit> GenerateMultipleUnits(LanguageType languageType, string path, string[] tables, string[] views, bool? useSPs)
         {
-            ICompileUnitGenerator generator = CreateGenerator(path);
-            return generator.GenerateMultipleUnits(languageType, path, tables, views, useSPs);
+            AppDomain domain;
+            ICompileUnitGenerator generator = CreateGenerator(path, out domain);
+            try
+            {
+                return generator.GenerateMultipleUnits(languageType, path, tables, views, useSPs);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         public string[] GetTables(string path)
         {
-            ICompileUnitGenerator generator = CreateGenerator(path);
-            return generator.GetTables(path);
+            AppDomain domain;
+            ICompileUnitGenerator generator = CreateGenerator(path, out domain);
+            try
+            {
+                return generator.GetTables(path);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         public string[] GetViews(string path)
         {
-            ICompileUnitGenerator generator = CreateGenerator(path);
-            return generator.GetViews(path);
+            AppDomain domain;
+            ICompileUnitGenerator generator = CreateGenerator(path, out domain);
+            try
+            {
+                return generator.GetViews(path);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         /// <summary>
@@ -121,9 +161,9 @@ namespace SubSonic
         /// ConfigurationProvider sees this assembly as its caller.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected ICompileUnitGenerator CreateGenerator(string path)
+        protected ICompileUnitGenerator CreateGenerator(string path, out AppDomain domain)
         {
-            AppDomain domain = null;
+            domain = null;
             AppDomainSetup ads = new AppDomainSetup();
             // Throws if no config file is found, and the first file found becomes the domain's
             // configuration file.
@@ -134,7 +174,7 @@ namespace SubSonic
             // Point domain to a project config file
             ads.ConfigurationFile = configFiles[0];
 
-            // A new GUID name keeps each domain distinct; the domain is never unloaded here.
+            // A new GUID name keeps each domain distinct; the caller unloads it after its one call.
             domain = AppDomain.CreateDomain(Guid.NewGuid().ToString(), null, ads);
 
             Type hostType = _generatorType;

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Reflection;
@@ -16,18 +17,19 @@ namespace SubSonic
         /// Keyed by assembly full name, so each calling assembly gets its own resolver and
         /// settings.
         /// </summary>
-        private static Dictionary<string, ConfigurationResolver> _resolvers = new Dictionary<string, ConfigurationResolver>();
+        private static ConcurrentDictionary<string, ConfigurationResolver> _resolvers = new ConcurrentDictionary<string, ConfigurationResolver>();
 
         private static ConfigurationResolver GetResolver(Assembly assembly)
         {
-            // Double-checked lock on creation; reads of the dictionary happen outside the lock.
+            // Double-checked lock on creation, so each resolver is made once; the concurrent
+            // dictionary keeps the reads outside the lock safe.
             if (!_resolvers.ContainsKey(assembly.FullName))
             {
                 lock (typeof(ConfigurationResolver))
                 {
                     if (!_resolvers.ContainsKey(assembly.FullName))
                     {
-                        _resolvers.Add(assembly.FullName, new ConfigurationResolver(assembly));
+                        _resolvers.TryAdd(assembly.FullName, new ConfigurationResolver(assembly));
                     }
                 }
             }

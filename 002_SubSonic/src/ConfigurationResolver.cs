@@ -333,12 +333,14 @@ namespace SubSonic
 
                 // A folder holding a project or solution file ends the search, so config files
                 // above the project are never used.
-                projFiles = Directory.GetFiles(currentDir, "*.*proj", SearchOption.TopDirectoryOnly);
+                // An empty directory is the working directory, which Directory.GetFiles names ".".
+                string searchDir = (currentDir == String.Empty) ? "." : currentDir;
+                projFiles = Directory.GetFiles(searchDir, "*.*proj", SearchOption.TopDirectoryOnly);
                 if (projFiles.Length > 0) // project file found, search is over here
                     break;
 
 
-                projFiles = Directory.GetFiles(currentDir, "*.sln", SearchOption.TopDirectoryOnly);
+                projFiles = Directory.GetFiles(searchDir, "*.sln", SearchOption.TopDirectoryOnly);
                 if (projFiles.Length > 0)
                     break;
 
