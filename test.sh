@@ -12,7 +12,7 @@ mysqladmin ping >/dev/null 2>&1 || service mariadb start
 mysql -e "CREATE DATABASE IF NOT EXISTS backend;
     CREATE USER IF NOT EXISTS 'backend'@'localhost' IDENTIFIED BY 'backend';
     GRANT ALL ON backend.* TO 'backend'@'localhost';"
-mysql backend < 001_SolutionDataAccessDataModel/Schema.sql
+mysql backend < Solution.DataAccess.DataModel/Schema.sql
 
 dotnet build example/Example.csproj
 dotnet test tests/Tests.csproj
