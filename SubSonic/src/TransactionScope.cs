@@ -83,7 +83,7 @@ namespace SubSonic
             // Ends the shared transaction, passing the rollback mark so it rolls back if
             // VoteRollback was called and commits otherwise. Because this runs on every Dispose, a
             // using block commits by default unless a rollback was voted.
-            _Provider.PrcessTransaction(_IsRollback);
+            _Provider.ProcessTransaction(_IsRollback);
         }
     }
 }
