@@ -163,13 +163,12 @@ namespace SubSonic
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected ICompileUnitGenerator CreateGenerator(string path, out AppDomain domain)
         {
-            domain = null;
             AppDomainSetup ads = new AppDomainSetup();
             // Throws if no config file is found, and the first file found becomes the domain's
             // configuration file.
             string[] configFiles = ConfigurationProvider.FindProjectConfigFiles(path);
 
-            // Point domain to a directory containing subsonic assemblies dependended on
+            // Point domain to a directory containing subsonic assemblies depended on
             ads.ApplicationBase = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             // Point domain to a project config file
             ads.ConfigurationFile = configFiles[0];
@@ -177,12 +176,11 @@ namespace SubSonic
             // A new GUID name keeps each domain distinct; the caller unloads it after its one call.
             domain = AppDomain.CreateDomain(Guid.NewGuid().ToString(), null, ads);
 
-            Type hostType = _generatorType;
             // The generator is created by its public constructor inside the new domain, with the
             // config file list as its only argument.
-            ICompileUnitGenerator generator = domain.CreateInstanceAndUnwrap(
-                hostType.Assembly.FullName,
-                hostType.FullName,
+            return domain.CreateInstanceAndUnwrap(
+                _generatorType.Assembly.FullName,
+                _generatorType.FullName,
                 false,
                 BindingFlags.Instance | BindingFlags.Public | BindingFlags.CreateInstance,
                 null,
@@ -190,8 +188,6 @@ namespace SubSonic
                 null,
                 null,
                 null) as ICompileUnitGenerator;
-
-            return generator;
         }
     }
 }
